@@ -31,7 +31,7 @@ public class EntityData {
         Get(key, defaultValue, value => System.Enum.TryParse(value.ToString(), true, out T parsed) ? parsed : defaultValue);
 
     private T Get<T>(string key, T defaultValue, Func<object, T> convert) =>
-        Values != null && Values.TryGetValue(key, out var value) && value != null ? convert(value) : defaultValue;
+        Values.TryGetValue(key, out var value) && value != null ? convert(value) : defaultValue;
 }
 
 /// <summary>One room: its bounds in world pixels and its map records.</summary>
