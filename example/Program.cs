@@ -40,7 +40,10 @@ Console.WriteLine($"Room {room.Bounds}, camera left {level.Camera.Left} top {lev
 void WalkTo(float x, float y) => player.Position = new Vector2(room.Bounds.Left + x, room.Bounds.Top + y);
 var events = new (float Time, string What, Action Do)[] {
     (1, "the player moves and is no longer just respawned", () => { WalkTo(120, 140); player.JustRespawned = false; }),
-    (2, wall.spawnFlag == "" ? "no spawn flag to set" : $"flag {wall.spawnFlag} is set", () => level.Session.SetFlag(wall.spawnFlag)),
+    (2, wall.spawnFlag == "" ? "no spawn flag to set" : $"flag {wall.spawnFlag} is set", () => {
+        if (wall.spawnFlag != "")
+            level.Session.SetFlag(wall.spawnFlag);
+    }),
     (4, "the player walks into the safe zone", () => WalkTo(40, 130)),
     (6, "the player walks out of the safe zone", () => WalkTo(120, 140)),
     (8, "the player walks into the speed-up zone", () => WalkTo(256, 130)),
